@@ -19,15 +19,7 @@ namespace Evtebex.Licensing.Tests
         [Fact]
         public void IssuedLicenseReadFromJsonValidates()
         {
-            LicenseHeader header = TestLicense.Header();
-            byte[] signature = LicenseCrypto.Sign(
-                LicenseCanonicalSerializer.Serialize(header, Payload),
-                TestLicense.Key.ExportParameters(true));
-            byte[] json = LicenseEnvelopeSerializer.Serialize(new LicenseEnvelope {
-                Header = header,
-                PayloadBase64 = LicensePayloadCodec.Encode(Payload),
-                SignatureBase64 = Convert.ToBase64String(signature)
-            });
+            byte[] json = LicenseEnvelopeSerializer.Serialize(TestLicense.Issue(TestLicense.Header(), Payload));
 
             LicenseEnvelope read = LicenseEnvelopeSerializer.Deserialize(json);
             RSAParameters publicKey = LicensePublicKeyParser.ParseXml(TestLicense.Key.ToXmlString(false));
